@@ -1,0 +1,61 @@
+using System;
+
+namespace TORVATRA.Error
+{
+    /// <summary>
+    /// 外部引数のパラメータがnullの場合の例外クラス
+    /// </summary>
+    public class ParameterNullException : CommonError, IParameterError
+    {
+        /// <summary>
+        /// 例外インスタンスを作成する
+        /// </summary>
+        /// <param name="parameterName">Nullになったパラメータ名</param>
+        /// <param name="parameterNumber">Nullになったパラメータ引数番端</param>
+        /// <param name="major">大分類エラーコード</param>
+        /// <param name="minor">中分類エラーコード</param>
+        /// <param name="process">処理エラーコード</param>
+        /// <param name="added0">状態</param>
+        /// <param name="added1">状態</param>
+        public ParameterNullException(string parameterName, int parameterNumber, MajorCode major, MinorCode minor, ProcessType process, object added0 = null, object added1 = null)
+            : base(parameterName + "Parameter is null.", major, minor, process, parameterNumber * 100 + 11, added0, added1)
+        {
+            // The error number is parameterNumber*100+11, so parameter 2 gives 211, shown as
+            // "-0211" in Code.
+            this.ParameterName   = parameterName;
+            this.ParameterNumber = parameterNumber;
+        }
+
+        /// <summary>
+        /// 例外インスタンスを作成する
+        /// </summary>
+        /// <param name="parameterName">Nullになったパラメータ名</param>
+        /// <param name="parameterNumber">Nullになったパラメータ引数番端</param>
+        /// <param name="errorType">エラー種別ボックスクラス</param>
+        /// <param name="added0">状態</param>
+        /// <param name="added1">状態</param>
+        public ParameterNullException(string parameterName, int parameterNumber, ErrorCodesAndType errorType, object added0 = null, object added1 = null)
+            : base(parameterName + "Parameter is null.", errorType, parameterNumber * 100 + 11, added0, added1)
+        {
+            // Same numbering as above, with the first three code parts taken from errorType, which
+            // must not be null.
+            this.ParameterName   = parameterName;
+            this.ParameterNumber = parameterNumber;
+        }
+
+        /// <summary>
+        /// Nullになったパラメータ名
+        /// </summary>
+        public string ParameterName { get; private set; }
+
+        /// <summary>
+        /// Nullになったパラメータ引数番端
+        /// </summary>
+        public int ParameterNumber { get; private set; }
+
+        /// <summary>
+        /// 定形エラー識別コード
+        /// </summary>
+        public CommonType Type { get { return CommonType.ParameterNull; } }
+    }
+}
