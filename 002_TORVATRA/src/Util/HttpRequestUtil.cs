@@ -89,9 +89,12 @@ namespace TORVATRA.Util
                 webRequest.ContentType = "application/x-www-form-urlencoded";
             if ((HttpRequestUtil.Cookie != null) && (webRequest.SupportsCookieContainer))
                 webRequest.CookieContainer = HttpRequestUtil.Cookie;
-            // The request stream is asked for even on GET; the callback only writes to it for
-            // POST.
-            webRequest.BeginGetRequestStream(new AsyncCallback(GetRequestStreamCallback), webRequest);
+            // Only POST asks for the request stream to write its body; a GET goes straight to the
+            // response.
+            if (webRequest.Method == "POST")
+                webRequest.BeginGetRequestStream(new AsyncCallback(GetRequestStreamCallback), webRequest);
+            else
+                webRequest.BeginGetResponse(new AsyncCallback(GetResponseStreamCallback), webRequest);
         }
 
         private void GetRequestStreamCallback(IAsyncResult asynchronousResult)
