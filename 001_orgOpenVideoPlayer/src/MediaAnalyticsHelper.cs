@@ -4,7 +4,6 @@ using System.IO.IsolatedStorage;
 using System.Net;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Browser;
 using System.Reflection;
 using System.Windows.Threading;
 using System.Linq;
@@ -885,6 +884,7 @@ namespace org.OpenVideoPlayer
                         _maPlugin = maPlugin2;
                         maPlugin2.ConfigurationLoaded += new EventHandler(maPlugin_ConfigurationLoaded);
                         maPlugin2.StreamEnded += new EventHandler(maPlugin_StreamEnded);
+                        maPlugin2.DataRequest += new EventHandler<DataRequestEventArgs>(maPlugin_DataRequest);
                         // Covers the case where the config arrived before the plugin. A failed
                         // download leaves _configXml null and sets ConfigFailed, so no
                         // configuration is loaded.

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows;
-using System.Windows.Browser;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
@@ -2596,7 +2595,8 @@ namespace org.OpenVideoPlayer.Handler
                         }
                     }
                 }
-
+                // The next pass, after the S-line, starts where this one stopped.
+                SLineSentPoint = functions.Count;
               
             }
 
