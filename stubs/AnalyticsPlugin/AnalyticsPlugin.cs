@@ -238,7 +238,8 @@ namespace com.Lorvetec.Analytics.Trackers
 {
     /// <summary>
     /// Keeps the events and calls meant for one element. It sends the S-line once, at the first
-    /// play: seen on the element, or in a Play event replayed to it.
+    /// play: seen on the element (already playing when the tracker is made, or later), or in a Play
+    /// event replayed to it.
     /// </summary>
     public abstract class Tracker
     {
@@ -320,18 +321,24 @@ namespace com.Lorvetec.Analytics.Trackers
         }
     }
 
-    public class MediaElementTracker : Tracker
+    /// <summary>
+    /// A tracker that watches its element's state for the first play.
+    /// </summary>
+    public abstract class ElementTracker<TState> : Tracker
     {
-        private readonly MediaElement element;
+        private readonly MediaElementBase<TState> element;
+        private readonly TState[] playing;
 
-        public MediaElementTracker(AnalyticsPlugin plugin, MediaElement element, bool ignoreStop)
+        protected ElementTracker(AnalyticsPlugin plugin, MediaElementBase<TState> element, bool ignoreStop, params TState[] playing)
             : base(plugin, element, ignoreStop)
         {
             this.element = element;
+            this.playing = playing;
             element.CurrentStateChanged += element_CurrentStateChanged;
+            element_CurrentStateChanged(element, null);
         }
 
-        public void SetLastState(MediaElementState state)
+        public void SetLastState(TState state)
         {
             Record("SetLastState", state);
         }
@@ -343,40 +350,26 @@ namespace com.Lorvetec.Analytics.Trackers
 
         private void element_CurrentStateChanged(object sender, RoutedEventArgs e)
         {
-            if (element.CurrentState == MediaElementState.Playing)
+            if (playing.Contains(element.CurrentState))
             {
                 Played();
             }
         }
     }
 
-    public class SmoothStreamingMediaElementTracker : Tracker
+    public class MediaElementTracker : ElementTracker<MediaElementState>
     {
-        private readonly SmoothStreamingMediaElement element;
+        public MediaElementTracker(AnalyticsPlugin plugin, MediaElement element, bool ignoreStop)
+            : base(plugin, element, ignoreStop, MediaElementState.Playing)
+        {
+        }
+    }
 
+    public class SmoothStreamingMediaElementTracker : ElementTracker<SmoothStreamingMediaElementState>
+    {
         public SmoothStreamingMediaElementTracker(AnalyticsPlugin plugin, SmoothStreamingMediaElement element, bool ignoreStop)
-            : base(plugin, element, ignoreStop)
+            : base(plugin, element, ignoreStop, SmoothStreamingMediaElementState.Playing, SmoothStreamingMediaElementState.ClipPlaying)
         {
-            this.element = element;
-            element.CurrentStateChanged += element_CurrentStateChanged;
-        }
-
-        public void SetLastState(SmoothStreamingMediaElementState state)
-        {
-            Record("SetLastState", state);
-        }
-
-        public override void Unhook()
-        {
-            element.CurrentStateChanged -= element_CurrentStateChanged;
-        }
-
-        private void element_CurrentStateChanged(object sender, RoutedEventArgs e)
-        {
-            if (element.CurrentState == SmoothStreamingMediaElementState.Playing || element.CurrentState == SmoothStreamingMediaElementState.ClipPlaying)
-            {
-                Played();
-            }
         }
     }
 }

@@ -4,6 +4,7 @@
 // and frame rates, and raise the element's events. It plays no media.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Windows.Media;
 
@@ -104,45 +105,77 @@ namespace System.Windows.Media
 namespace System.Windows.Threading
 {
     /// <summary>
-    /// Ticks on a thread-pool timer, one tick at a time, until stopped.
+    /// Ticks for real on one dispatcher thread shared by every timer, as Silverlight's timers all
+    /// tick on the UI thread: one tick at a time, every Interval, until stopped.
     /// </summary>
     public class DispatcherTimer
     {
-        private readonly object tickLock = new object();
-        private Timer timer;
+        private static readonly List<DispatcherTimer> running = new List<DispatcherTimer>();
+        private static Thread dispatcher;
+        private DateTime due;
 
         public TimeSpan Interval { get; set; }
 
-        public bool IsEnabled { get { return timer != null; } }
+        public bool IsEnabled
+        {
+            get
+            {
+                lock (running)
+                {
+                    return running.Contains(this);
+                }
+            }
+        }
 
         public event EventHandler Tick;
 
         public void Start()
         {
-            Stop();
-            Timer started = null;
-            started = new Timer(state =>
+            lock (running)
             {
-                lock (tickLock)
+                due = DateTime.UtcNow + Interval;
+                if (!running.Contains(this))
                 {
-                    EventHandler tick = Tick;
-                    if (ReferenceEquals(timer, started) && tick != null)
-                    {
-                        tick(this, EventArgs.Empty);
-                    }
+                    running.Add(this);
                 }
-            });
-            timer = started;
-            started.Change(Interval, Interval);
+                if (dispatcher == null)
+                {
+                    dispatcher = new Thread(Dispatch) { IsBackground = true, Name = "Dispatcher" };
+                    dispatcher.Start();
+                }
+                Monitor.PulseAll(running);
+            }
         }
 
         public void Stop()
         {
-            Timer stopped = timer;
-            timer = null;
-            if (stopped != null)
+            lock (running)
             {
-                stopped.Dispose();
+                running.Remove(this);
+            }
+        }
+
+        private static void Dispatch()
+        {
+            while (true)
+            {
+                DispatcherTimer next;
+                lock (running)
+                {
+                    next = running.OrderBy(t => t.due).FirstOrDefault();
+                    TimeSpan wait = (next == null) ? Timeout.InfiniteTimeSpan : next.due - DateTime.UtcNow;
+                    if (next == null || wait > TimeSpan.Zero)
+                    {
+                        Monitor.Wait(running, wait);
+                        continue;
+                    }
+                    next.due = DateTime.UtcNow + next.Interval;
+                }
+                EventHandler tick = next.Tick;
+                if (tick != null && next.IsEnabled)
+                {
+                    tick(next, EventArgs.Empty);
+                }
             }
         }
     }
