@@ -29,11 +29,6 @@ namespace Tests
             SmoothStreamingMediaElement ssme = new SmoothStreamingMediaElement();
             object subject = (element == "SmoothStreamingMediaElement") ? (object)ssme : me;
 
-            if (element == "none")
-            {
-                // Without an element the player hands one in with SetMediaElement.
-                analytics.Call("SetMediaElement", me, false, false, "start");
-            }
             List<object> args = new List<object> { P, C };
             if (element != "none")
             {
@@ -44,6 +39,13 @@ namespace Tests
                 args.Add(delayMs);
             }
             analytics.Call("LoadMediaAnalytics", args.ToArray());
+            if (element == "none")
+            {
+                // Without an element the player hands one in once it knows it, here after the
+                // plug-in has loaded its configuration.
+                Assert.True(SpinWait.SpinUntil(() => analytics.PlayerEvents.Contains("DataRequest title"), 10000));
+                analytics.Call("SetMediaElement", me, false, false, "start");
+            }
             if (subject == ssme)
             {
                 Player.Play(ssme, SmoothStreamingMediaElementState.Opening, SmoothStreamingMediaElementState.Playing);
@@ -59,8 +61,12 @@ namespace Tests
             Assert.Contains("pluginpath=" + P, (string)analytics.Plugin.ConfigPath.ToString());
             Assert.Equal(1, (int)analytics.Plugin.TrackerHistory.Count);
             Assert.Same(subject, analytics.Plugin.TrackerHistory[0].Subject);
-            Assert.Contains("AddEvent Connect", analytics.TrackerCalls(0));
             Assert.Null(analytics.Handler);
+            if (delayMs > 0 && element != "none")
+            {
+                // Played during the delay, so tracked by the helper's handler and replayed.
+                Assert.Contains("AddEvent Connect", analytics.TrackerCalls(0));
+            }
         }
 
         [Fact]
@@ -82,7 +88,7 @@ namespace Tests
 
             Player.AssertInOrder(analytics.TrackerCalls(0),
                 "ResetStats", "LogFullScreenState", "SetLastState Opening", "AddEvent Connect", "AddEvent Buffer", "FireEvent ItemOpen",
-                "AddEvent Play", "SLine", "CombineIISAdvLogData <protocol>", "CombineProtocol HTTP", "CombineTransport TCP",
+                "AddEvent Play", "CombineIISAdvLogData <protocol>", "CombineProtocol HTTP", "CombineTransport TCP",
                 "CombineBytesTotal 1000", "CombineBytesLoaded 0", "CombineDownloadProgress 0.5", "AddEvent Seek",
                 "SetLastState Paused", "AddEvent Pause", "AddEvent Error", "FireEvent Error System.Windows.ExceptionRoutedEventArgs",
                 "EndContent Ended");
@@ -136,20 +142,21 @@ namespace Tests
         {
             Analytics analytics = new Analytics();
             MediaElement me1 = new MediaElement(), me2 = new MediaElement(), me3 = new MediaElement(), me4 = new MediaElement();
-            analytics.Call("LoadMediaAnalytics", P, C, me1, 1500u);
+            analytics.Call("LoadMediaAnalytics", P, C, me1, 3000u);
 
+            Player.Play(me1);
             analytics.Call("SetMediaElement", me2, false, false, "next");
-            Thread.Sleep(100);
+            Player.Play(me2);
             analytics.Call("AssignMediaElement", me3, true, false, "switch");
-            Thread.Sleep(100);
-            me3.CurrentState = MediaElementState.Opening;
-            me3.RaiseMediaOpened();
+            Player.Play(me3);
             analytics.Call("SetMediaElement", me4, false, false, "again");
             Player.Play(me4);
             analytics.WaitForHandOver();
 
             List<object> subjects = ((IEnumerable<dynamic>)analytics.Plugin.TrackerHistory).Select(t => (object)t.Subject).ToList();
             Assert.Equal(new object[] { me1, me2, me3, me4 }, subjects);
+            Assert.Equal(new object[] { me4 }, ((IEnumerable<dynamic>)analytics.Plugin.Trackers).Select(t => (object)t.Subject).ToArray());
+            Assert.Single(analytics.TrackerCalls(3), "SetLastState Opening");
             Assert.Contains("EndContent next", analytics.TrackerCalls(0));
             Assert.True((bool)analytics.Plugin.TrackerHistory[2].IgnoreStop);
             Player.AssertInOrder(analytics.TrackerCalls(2), "AddEvent TransitionConnect", "AddEvent TransitionBuffer", "FireEvent ItemTransitionOpen");
@@ -170,7 +177,7 @@ namespace Tests
             analytics.Call("SetMediaElement", ssme, false, false, "skipped");
             analytics.Call("AssignMediaElement", ssme2, true, true, "switch");
 
-            Assert.Equal(new[] { "StreamPlayoutStopped after" }, ((List<string>)analytics.Plugin.Calls).ToArray());
+            Assert.Equal(new[] { "SLine", "StreamPlayoutStopped after" }, ((List<string>)analytics.Plugin.Calls).ToArray());
             Assert.True((bool)analytics.Plugin.TrackerHistory[1].IgnoreStop);
             Assert.Equal(1, (int)analytics.Plugin.Trackers.Count);
             Assert.Same(ssme2, analytics.Plugin.Trackers[0].Subject);
@@ -230,7 +237,7 @@ namespace Tests
 
             Assert.Equal(new[] { "1", "2", "3", "4", "5", "7" }, ((IEnumerable<dynamic>)analytics.Plugin.AdData).Select(d => (string)d["ad"]).ToArray());
             Assert.Equal(new[] { "HandleAdLoaded ad=1", "HandleAdStarted", "HandleAdFirstQuartile", "HandleAdMidPoint", "HandleAdThirdQuartile",
-                "HandleAdComplete", "HandleAdStopped", "HandleAdError reason=timeout" }, ((List<string>)analytics.Plugin.Calls).ToArray());
+                "HandleAdComplete", "SLine", "HandleAdStopped", "HandleAdError reason=timeout" }, ((List<string>)analytics.Plugin.Calls).ToArray());
         }
 
         [Fact]
@@ -251,7 +258,7 @@ namespace Tests
             analytics.Call("OnBeforeUnload");
 
             Player.AssertInOrder(analytics.TrackerCalls(0), "AddEvent Play", "AddEvent Seek", "EndContent user stop", "AddEvent Error", "FireEvent Error bad");
-            Assert.Equal(new[] { "Seek 00:00:20", "HandleError late", "StreamPlayoutStopped closed", "Closing" }, ((List<string>)analytics.Plugin.Calls).ToArray());
+            Assert.Equal(new[] { "SLine", "Seek 00:00:20", "HandleError late", "StreamPlayoutStopped closed", "Closing" }, ((List<string>)analytics.Plugin.Calls).ToArray());
         }
 
         [Fact]
@@ -260,19 +267,14 @@ namespace Tests
             Analytics analytics = new Analytics();
             MediaElement me = new MediaElement();
             analytics.Call("LoadMediaAnalytics", P, C, me);
-            Assert.True(SpinWait.SpinUntil(() => analytics.Plugin != null && analytics.Plugin.Configuration != null, 10000));
-            Thread.Sleep(200);
-
-            Assert.Equal(new[] { "DataRequest title" }, analytics.PlayerEvents.ToArray());
-            Assert.Equal("answer to title", analytics.Plugin.Data["title"]);
-            Assert.NotNull(analytics.Handler);
-
-            Player.Play(me);
             analytics.WaitForHandOver();
 
-            Assert.Equal(1, (int)analytics.Plugin.TrackerHistory.Count);
-            Assert.Single(analytics.TrackerCalls(0), "AddEvent Connect");
+            // The plug-in asks for data after its own ConfigurationLoaded, so the player's comes
+            // only with the S-line's answer.
             Assert.Equal(new[] { "DataRequest title", "ConfigurationLoaded" }, analytics.PlayerEvents.ToArray());
+            Assert.Equal("answer to title", analytics.Plugin.Data["title"]);
+            Assert.Equal(new[] { "SLine" }, ((List<string>)analytics.Plugin.Calls).ToArray());
+            Assert.Equal(1, (int)analytics.Plugin.TrackerHistory.Count);
         }
 
         [Fact]

@@ -6,10 +6,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
-using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Threading;
 using System.Xml.Linq;
 using com.Lorvetec.Analytics.Trackers;
 using Microsoft.Web.Media.SmoothStreaming;
@@ -128,11 +127,7 @@ namespace com.Lorvetec.Analytics
 
         public void RemoveTracker(object subject)
         {
-            foreach (Tracker tracker in Trackers.Cast<Tracker>().Where(t => t.Subject == subject).ToList())
-            {
-                tracker.Unhook();
-                Trackers.Remove(tracker);
-            }
+            Trackers.RemoveAll(t => ((Tracker)t).Subject == subject);
         }
 
         public void SwitchTracker(object oldSubject, object newSubject, bool ignoreStop)
@@ -143,7 +138,9 @@ namespace com.Lorvetec.Analytics
 
         /// <summary>
         /// Keeps the parsed configuration, raises ConfigurationLoaded, then asks the player for the
-        /// value of each request element.
+        /// value of each request element. The S-line goes out once per configuration: its answer
+        /// comes later, on the dispatcher thread as a Silverlight web answer would, and raises
+        /// SLineSent.
         /// </summary>
         public void LoadConfiguration(string configXml)
         {
@@ -157,6 +154,14 @@ namespace com.Lorvetec.Analytics
                     dataRequest(this, new DataRequestEventArgs(request.Value));
                 }
             }
+            DispatcherTimer sLineAnswer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };
+            sLineAnswer.Tick += (sender, e) =>
+            {
+                sLineAnswer.Stop();
+                Record("SLine", null);
+                Raise(SLineSent);
+            };
+            sLineAnswer.Start();
         }
 
         public void GetConfigPath(Uri configUrl)
@@ -203,14 +208,6 @@ namespace com.Lorvetec.Analytics
             Raise(StreamEnded);
         }
 
-        /// <summary>
-        /// Raises SLineSent on another thread, as the beacon's answer would arrive.
-        /// </summary>
-        internal void SendSLine()
-        {
-            ThreadPool.QueueUserWorkItem(state => Raise(SLineSent));
-        }
-
         private void Record(string name, object detail)
         {
             Dictionary<string, string> pairs = detail as Dictionary<string, string>;
@@ -237,14 +234,11 @@ namespace com.Lorvetec.Analytics
 namespace com.Lorvetec.Analytics.Trackers
 {
     /// <summary>
-    /// Keeps the events and calls meant for one element. It sends the S-line once, at the first
-    /// play: seen on the element (already playing when the tracker is made, or later), or in a Play
-    /// event replayed to it.
+    /// Keeps the events and calls meant for one element.
     /// </summary>
     public abstract class Tracker
     {
         private readonly AnalyticsPlugin plugin;
-        private int sLineSent = 0;
 
         protected Tracker(AnalyticsPlugin plugin, object subject, bool ignoreStop)
         {
@@ -264,8 +258,6 @@ namespace com.Lorvetec.Analytics.Trackers
         /// </summary>
         public List<string> Calls { get; } = new List<string>();
 
-        public abstract void Unhook();
-
         public void ResetStats() { Record("ResetStats", null); }
         public void LogFullScreenState() { Record("LogFullScreenState", null); }
         public void CombineIISAdvLogData(string log) { Record("CombineIISAdvLogData", log); }
@@ -284,10 +276,6 @@ namespace com.Lorvetec.Analytics.Trackers
         {
             Events.Add(mse);
             Record("AddEvent", mse.Type);
-            if (mse.Type == EventType.Play || mse.Type == EventType.ClipPlay)
-            {
-                Played();
-            }
         }
 
         /// <summary>
@@ -309,58 +297,28 @@ namespace com.Lorvetec.Analytics.Trackers
                 Calls.Add((detail == null) ? name : name + " " + detail);
             }
         }
-
-        protected void Played()
-        {
-            if (Interlocked.Exchange(ref sLineSent, 1) == 0)
-            {
-                Unhook();
-                Record("SLine", null);
-                plugin.SendSLine();
-            }
-        }
     }
 
     /// <summary>
-    /// A tracker that watches its element's state for the first play.
+    /// A tracker of an element whose states are of type TState.
     /// </summary>
     public abstract class ElementTracker<TState> : Tracker
     {
-        private readonly MediaElementBase<TState> element;
-        private readonly TState[] playing;
-
-        protected ElementTracker(AnalyticsPlugin plugin, MediaElementBase<TState> element, bool ignoreStop, params TState[] playing)
+        protected ElementTracker(AnalyticsPlugin plugin, object element, bool ignoreStop)
             : base(plugin, element, ignoreStop)
         {
-            this.element = element;
-            this.playing = playing;
-            element.CurrentStateChanged += element_CurrentStateChanged;
-            element_CurrentStateChanged(element, null);
         }
 
         public void SetLastState(TState state)
         {
             Record("SetLastState", state);
         }
-
-        public override void Unhook()
-        {
-            element.CurrentStateChanged -= element_CurrentStateChanged;
-        }
-
-        private void element_CurrentStateChanged(object sender, RoutedEventArgs e)
-        {
-            if (playing.Contains(element.CurrentState))
-            {
-                Played();
-            }
-        }
     }
 
     public class MediaElementTracker : ElementTracker<MediaElementState>
     {
         public MediaElementTracker(AnalyticsPlugin plugin, MediaElement element, bool ignoreStop)
-            : base(plugin, element, ignoreStop, MediaElementState.Playing)
+            : base(plugin, element, ignoreStop)
         {
         }
     }
@@ -368,7 +326,7 @@ namespace com.Lorvetec.Analytics.Trackers
     public class SmoothStreamingMediaElementTracker : ElementTracker<SmoothStreamingMediaElementState>
     {
         public SmoothStreamingMediaElementTracker(AnalyticsPlugin plugin, SmoothStreamingMediaElement element, bool ignoreStop)
-            : base(plugin, element, ignoreStop, SmoothStreamingMediaElementState.Playing, SmoothStreamingMediaElementState.ClipPlaying)
+            : base(plugin, element, ignoreStop)
         {
         }
     }
