@@ -32,6 +32,12 @@ namespace Tests
         public readonly ManualResetEventSlim ConfigurationLoaded = new ManualResetEventSlim();
         public readonly List<string> PlayerEvents = new List<string>();
 
+        /// <summary>
+        /// Run after each data request has been answered, between the plug-in's first replay and
+        /// its S-line.
+        /// </summary>
+        public Action DataRequested = () => { };
+
         public Analytics()
         {
             Assembly library = new AssemblyLoadContext(null).LoadFromAssemblyPath(typeof(MediaAnalyticsHelper).Assembly.Location);
@@ -52,6 +58,7 @@ namespace Tests
                 string name = ((dynamic)e).MetricName;
                 PlayerEvents.Add("DataRequest " + name);
                 Call("SetData", name, "answer to " + name);
+                DataRequested();
             });
         }
 

@@ -164,6 +164,21 @@ namespace Tests
         }
 
         [Fact]
+        public void ChangingTheElementBetweenTheFirstReplayAndTheSLineReplaysOnlyWhatIsNew()
+        {
+            Analytics analytics = new Analytics();
+            MediaElement me1 = new MediaElement(), me2 = new MediaElement();
+            analytics.DataRequested = () => analytics.Call("SetMediaElement", me2, false, false, "next");
+            analytics.Call("LoadMediaAnalytics", P, C, me1, 1000u);
+            Player.Play(me1);
+            analytics.WaitForHandOver();
+
+            Assert.Equal(new object[] { me1, me2 }, ((IEnumerable<dynamic>)analytics.Plugin.TrackerHistory).Select(t => (object)t.Subject).ToArray());
+            Assert.Single(analytics.TrackerCalls(0), "AddEvent Connect");
+            Player.AssertInOrder(analytics.TrackerCalls(0), "AddEvent Play", "EndContent next");
+        }
+
+        [Fact]
         public void ChangingTheElementAfterTheHandOverGoesToThePlugin()
         {
             Analytics analytics = new Analytics();

@@ -794,10 +794,11 @@ namespace org.OpenVideoPlayer.Handler
             Debug.WriteLine("StopAnalyticsTracking : StopPollingTimer");
 
             // Tracking stops with polling halted and the element unhooked, and all queued calls
-            // not yet replayed are discarded.
+            // not yet replayed are discarded, so the next replay begins at the start of the queue.
             stopPollingTimer();
             unHookMediaElement();
             functions.Clear();
+            SLineSentPoint = 0;
             numPlayEventsSeen = 0;
         }
 
@@ -2337,8 +2338,8 @@ namespace org.OpenVideoPlayer.Handler
             try
             {
                 int count = 0;
-                // Replay starts at SLineSentPoint, which unHookMediaElement resets to 0. With 0
-                // the whole queue is replayed from the start.
+                // Replay starts at SLineSentPoint, which StopAnalyticsTracking resets to 0 with
+                // the queue. With 0 the whole queue is replayed from the start.
                 if (SLineSentPoint == 0)
                     count = 0;
                 else
@@ -2562,11 +2563,10 @@ namespace org.OpenVideoPlayer.Handler
                                             MediaStateEvent mse = (MediaStateEvent)fn.argv[0];
 
                                             object newmse = CreateMediaStateEvent(MediaStateEventType, mse);
-                                            // argv[0] is overwritten with the converted object.
-                                            // The entry keeps the plug-in-side copy from then on,
-                                            // while the local mse still holds the original for the
-                                            // Play count below.
-                                            fn.argv[0] = newmse;
+                                            // The converted object goes into a copy of argv, so
+                                            // the queued entry keeps this assembly's event.
+                                            object[] argv = (object[])fn.argv.Clone();
+                                            argv[0] = newmse;
                                             try
                                             {
                                                 MediaStateEvent omse = ((MediaStateEvent)mse);
@@ -2581,11 +2581,11 @@ namespace org.OpenVideoPlayer.Handler
                                             }
                                             // The plug-in's AddEvent takes the event plus the
                                             // DateTime and TimeSpan that AddFunction appended, so
-                                            // the three-element argv is passed unchanged.
+                                            // the three-element argv is passed as it is.
                                             MethodInfo g = o.GetType().GetMethod(fn.name, new Type[] { MediaStateEventType, typeof(DateTime), typeof(TimeSpan) });
                                             if (g != null)
                                             {
-                                                g.Invoke(o, fn.argv);
+                                                g.Invoke(o, argv);
                                             }
                                             break;
                                         }
@@ -2629,9 +2629,6 @@ namespace org.OpenVideoPlayer.Handler
         public void unHookMediaElement()
         {
            Debug.WriteLine("UnHookMediaElement me:" + _me + " ssme:" + _ssme);
-            // Unhooking resets the replay start, so the next replay begins at the start of the
-            // queue.
-            SLineSentPoint = 0;
             // Only one element is unhooked. _me is checked first, and the handler set removed
             // follows continuingSession as it stands now.
             if (_me != null)
