@@ -58,7 +58,7 @@ namespace Tests
 
             Assert.NotNull(analytics.Plugin.Configuration);
             Assert.Contains("version=", (string)analytics.Plugin.ConfigPath.ToString());
-            Assert.Contains("pluginpath=" + P, (string)analytics.Plugin.ConfigPath.ToString());
+            Assert.Contains("pluginpath=" + Uri.EscapeDataString(P.ToString()), (string)analytics.Plugin.ConfigPath.ToString());
             Assert.Equal(1, (int)analytics.Plugin.TrackerHistory.Count);
             Assert.Same(subject, analytics.Plugin.TrackerHistory[0].Subject);
             Assert.Null(analytics.Handler);

@@ -90,6 +90,7 @@ namespace org.OpenVideoPlayer
             // Setup temporary place holder
             _mediaAnalyticsHandler.CreateTracker(me);
             // Add Plugin loaded event handler to PluginManager
+            PluginManager.PluginLoaded -= new PluginManager.PluginEventHandler(PluginManager_PluginLoaded);
             PluginManager.PluginLoaded += new PluginManager.PluginEventHandler(PluginManager_PluginLoaded);
             // Load the plugin		
             PluginManager.LoadPlugin(pluginUri);
@@ -122,11 +123,13 @@ namespace org.OpenVideoPlayer
             // Setup temporary place holder
             _mediaAnalyticsHandler.CreateTracker(me);
             // Add Plugin loaded event handler to PluginManager
+            PluginManager.PluginLoaded -= new PluginManager.PluginEventHandler(PluginManager_PluginLoaded);
             PluginManager.PluginLoaded += new PluginManager.PluginEventHandler(PluginManager_PluginLoaded);
             // A zero delay loads at once. Otherwise the timer defers both the plugin load and the
             // config download.
             if (sleepTimeMs > 0)
             {
+                sleepTimer.Tick -= new EventHandler(sleepTimer_Tick);
                 sleepTimer.Tick += new EventHandler(sleepTimer_Tick);
                 sleepTimer.Interval = TimeSpan.FromMilliseconds(sleepTimeMs);
                 sleepTimer.Start();
@@ -154,6 +157,7 @@ namespace org.OpenVideoPlayer
             // Setup temporary place holder
             _mediaAnalyticsHandler.CreateTracker(ssme);
             // Add Plugin loaded event handler to PluginManager
+            PluginManager.PluginLoaded -= new PluginManager.PluginEventHandler(PluginManager_PluginLoaded);
             PluginManager.PluginLoaded += new PluginManager.PluginEventHandler(PluginManager_PluginLoaded);
             // Load the plugin		
             PluginManager.LoadPlugin(pluginUri);
@@ -172,9 +176,11 @@ namespace org.OpenVideoPlayer
             // Setup temporary place holder
             _mediaAnalyticsHandler.CreateTracker(ssme);
             // Add Plugin loaded event handler to PluginManager
+            PluginManager.PluginLoaded -= new PluginManager.PluginEventHandler(PluginManager_PluginLoaded);
             PluginManager.PluginLoaded += new PluginManager.PluginEventHandler(PluginManager_PluginLoaded);
             if (sleepTimeMs > 0)
             {
+                sleepTimer.Tick -= new EventHandler(sleepTimer_Tick);
                 sleepTimer.Tick += new EventHandler(sleepTimer_Tick);
                 sleepTimer.Interval = TimeSpan.FromMilliseconds(sleepTimeMs);
                 sleepTimer.Start();
@@ -198,6 +204,7 @@ namespace org.OpenVideoPlayer
             Debug.CheckCsmadebug(configUri); // Check ConfigUrl for csmadebug settings.
             loadStartTime = DateTime.Now;
             // Add Plugin loaded event handler to PluginManager
+            PluginManager.PluginLoaded -= new PluginManager.PluginEventHandler(PluginManager_PluginLoaded);
             PluginManager.PluginLoaded += new PluginManager.PluginEventHandler(PluginManager_PluginLoaded);
             // Load the plugin		
             PluginManager.LoadPlugin(pluginUri);
@@ -215,9 +222,11 @@ namespace org.OpenVideoPlayer
             loadStartTime = DateTime.Now;
             Debug.WriteLine("Sleep time = " + sleepTimeMs + "ms, loadStartTime = " + DateTime.Now);
             // Add Plugin loaded event handler to PluginManager
+            PluginManager.PluginLoaded -= new PluginManager.PluginEventHandler(PluginManager_PluginLoaded);
             PluginManager.PluginLoaded += new PluginManager.PluginEventHandler(PluginManager_PluginLoaded);
             if (sleepTimeMs > 0)
             {
+                sleepTimer.Tick -= new EventHandler(sleepTimer_Tick);
                 sleepTimer.Tick += new EventHandler(sleepTimer_Tick);
                 sleepTimer.Interval = TimeSpan.FromMilliseconds(sleepTimeMs);
                 sleepTimer.Start();
@@ -488,8 +497,8 @@ namespace org.OpenVideoPlayer
             //Add Version here	
             string version = ReflectionHelper.GetAssemblyVersion().ToString();
             string url = null;
-            // _pluginUri is appended as is, and is null if no load has run yet.
-            string pPath = "&pluginpath=" + _pluginUri;
+            // _pluginUri is escaped as a query value, and is null if no load has run yet.
+            string pPath = "&pluginpath=" + ((_pluginUri == null) ? "" : Uri.EscapeDataString(_pluginUri.ToString()));
             if (configUrl.ToString().Contains("?"))
             {
                 url = configUrl.ToString() + "&version=" + version + pPath;

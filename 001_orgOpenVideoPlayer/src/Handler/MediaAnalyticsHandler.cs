@@ -395,12 +395,11 @@ namespace org.OpenVideoPlayer.Handler
                     }
                 }
 
-                // These writes go to lastEvent, not lastPlayEvent. They land on whichever event
-                // was queued most recently.
-                lastEvent.Bitrate[MediaStreamType.Audio].Current = lastEvent.Bitrate[MediaStreamType.Audio].Previous = (long)audioBitrate;
+                // These writes go to lastPlayEvent, whose bitrates were found wrong above.
+                lastPlayEvent.Bitrate[MediaStreamType.Audio].Current = lastPlayEvent.Bitrate[MediaStreamType.Audio].Previous = (long)audioBitrate;
 
-                lastEvent.Bitrate[MediaStreamType.Video].Previous = _ssme.VideoPlaybackTrack == null ? 0 : (long)_ssme.VideoPlaybackTrack.Bitrate;
-                lastEvent.Bitrate[MediaStreamType.Video].Current = lastEvent.Bitrate[MediaStreamType.Video].Previous;
+                lastPlayEvent.Bitrate[MediaStreamType.Video].Previous = _ssme.VideoPlaybackTrack == null ? 0 : (long)_ssme.VideoPlaybackTrack.Bitrate;
+                lastPlayEvent.Bitrate[MediaStreamType.Video].Current = lastPlayEvent.Bitrate[MediaStreamType.Video].Previous;
             }
             
            
