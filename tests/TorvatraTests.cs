@@ -151,7 +151,8 @@ namespace Tests
             Assert.Equal("positionArgument Assert.", error.Message);
             Assert.Same(inner, error.InnerException);
             Assert.Equal(CommonType.ArgumentRange, ((IArgumentError)error).Type);
-            Assert.Equal("pParameter is null.", new ParameterEmptyException("p", 0, Type).Message);
+            Assert.Equal("pParameter is empty.", new ParameterEmptyException("p", 0, Type).Message);
+            Assert.Equal(CommonType.ParameterEmpty, new ParameterEmptyException("p", 0, Type).Type);
             Assert.Equal("aArgument Parse Failed.", new ArgumentParseAssert("a", 3, inner, Type).Message);
             Assert.Equal("", error.InnerMessage);
         }
@@ -373,7 +374,7 @@ namespace Tests
 
             Assert.Equal("8106-0001", Assert.Throws<ArgumentNullAssert>(() => HttpRequestUtil.request(null, ok, ok)).Code);
             Assert.Equal("8106-0101", Assert.Throws<ArgumentNullAssert>(() => HttpRequestUtil.request(uri, null, ok)).Code);
-            Assert.Equal("8106-0201", Assert.Throws<ArgumentNullAssert>(() => HttpRequestUtil.request(uri, ok)).Code);
+            Assert.Equal("8106-0201", Assert.Throws<ArgumentNullAssert>(() => new HttpRequestUtil(uri, ok, null, null, "POST")).Code);
             Assert.Equal("8106-0301", Assert.Throws<ArgumentNullAssert>(() => HttpRequestUtil.request(uri, ok, ok, null, null)).Code);
             Assert.Equal("8106-0302", Assert.Throws<ArgumentEmptyAssert>(() => HttpRequestUtil.request(uri, ok, ok, null, " ")).Code);
             Assert.Equal("8106-0319", Assert.Throws<ArgumentAssert>(() => HttpRequestUtil.request(uri, ok, ok, null, "get")).Code);

@@ -18,7 +18,7 @@ namespace TORVATRA.Error
         /// <param name="added0">状態</param>
         /// <param name="added1">状態</param>
         public ParameterEmptyException(string parameterName, int parameterNumber, MajorCode major, MinorCode minor, ProcessType process, object added0 = null, object added1 = null)
-            : base(parameterName + "Parameter is null.", major, minor, process, parameterNumber * 100 + 12, added0, added1)
+            : base(parameterName + "Parameter is empty.", major, minor, process, parameterNumber * 100 + 12, added0, added1)
         {
             // The error number is parameterNumber*100+12, so parameter 1 gives 112 and parameter 0
             // gives 12, shown as "-0012". The last two digits set these apart from the argument
@@ -36,7 +36,7 @@ namespace TORVATRA.Error
         /// <param name="added0">状態</param>
         /// <param name="added1">状態</param>
         public ParameterEmptyException(string parameterName, int parameterNumber, ErrorCodesAndType errorType, object added0 = null, object added1 = null)
-            : base(parameterName + "Parameter is null.", errorType, parameterNumber * 100 + 12, added0, added1)
+            : base(parameterName + "Parameter is empty.", errorType, parameterNumber * 100 + 12, added0, added1)
         {
             // Same numbering as above, with the first three code parts taken from errorType, which
             // must not be null.
@@ -57,6 +57,6 @@ namespace TORVATRA.Error
         /// <summary>
         /// 定形エラー識別コード
         /// </summary>
-        public CommonType Type { get { return CommonType.ParameterNull; } }
+        public CommonType Type { get { return CommonType.ParameterEmpty; } }
     }
 }

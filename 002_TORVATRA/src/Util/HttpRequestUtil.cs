@@ -30,13 +30,13 @@ namespace TORVATRA.Util
         private string _parameterText;
 
         /// <summary>
-        /// Although failedAction defaults to null here, the constructor throws when it is null, so
-        /// callers must always pass one.
+        /// A failedAction left null here ignores failures; the constructor itself throws when it
+        /// is null.
         /// </summary>
         public static void request(Uri uri, Action<string> successAction, Action<string> failedAction = null,
             IDictionary<string, string> parameter = null, string method = "POST")
         {
-            HttpRequestUtil util = new HttpRequestUtil(uri, successAction, failedAction, parameter, method);
+            HttpRequestUtil util = new HttpRequestUtil(uri, successAction, failedAction ?? (s => { }), parameter, method);
             util.start();
         }
 
@@ -104,10 +104,20 @@ namespace TORVATRA.Util
             // _parameterText is never empty after the constructor, so every POST writes a body.
             if (("POST".Equals(_method)) && (!string.IsNullOrWhiteSpace(_parameterText)))
             {
-                Stream stream = webRequest.EndGetRequestStream(asynchronousResult);
-                byte[] bytes = ByteConvertUtil.ConvertStringToByte(_parameterText);
-                stream.Write(bytes, 0, bytes.Length);
-                stream.Dispose();
+                try
+                {
+                    Stream stream = webRequest.EndGetRequestStream(asynchronousResult);
+                    byte[] bytes = ByteConvertUtil.ConvertStringToByte(_parameterText);
+                    stream.Write(bytes, 0, bytes.Length);
+                    stream.Dispose();
+                }
+                catch (Exception ex)
+                {
+                    // A request that fails before its body is sent reaches the failure callback
+                    // too, and asks for no response.
+                    _failedAction.Invoke(string.Format("Http Request failed.Message={0}", ex.Message));
+                    return;
+                }
             }
 
             // The response is only requested after the body stream is closed, so the body is
@@ -131,8 +141,11 @@ namespace TORVATRA.Util
                 // whatever the real cause.
                 HttpWebResponse webRes = webException.Response as HttpWebResponse;
                 if (webRes != null)
+                {
                     failedMessage = string.Format("Http Request failed.Code={0}, Description={1}", webRes.StatusCode,
                         webRes.StatusDescription);
+                    webRes.Dispose();
+                }
                 else
                     failedMessage = string.Format("Http Request failed. Description={0}", "untrusted SSL/TLS");
             }
